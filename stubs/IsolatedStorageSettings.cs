@@ -2,7 +2,6 @@
 // Save writes the values to a file in the user's isolated storage; ApplicationSettings reads it back when
 // first used, so they survive a restart.
 using System.Collections.Generic;
-using System.IO;
 
 namespace System.IO.IsolatedStorage
 {
