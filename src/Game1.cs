@@ -1009,9 +1009,8 @@ namespace PENKUdroid
 				else
 				{
 					newShapes();
-					// Multiplying by 100 applies to all of scored that is still pending at this
-					// point, not only to the chain bonus.
-					if (phase > 2) { addFX(3, vwidth / 2, vheight / 2, phase - 1, 80, 1); scored = scored * 100; }
+					// A chain past 2 adds 100 per chain step shown (CHAIN X phase - 1).
+					if (phase > 2) { addFX(3, vwidth / 2, vheight / 2, phase - 1, 80, 1); scored += (100 * (phase - 1)); }
 					if (combo > 1)
 					{
 						addBurst(vwidth / 2, vheight / 2, 1, bs);

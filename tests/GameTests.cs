@@ -305,7 +305,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ARoundPastAChainOfTwoMultipliesWhatIsPendingAndCombosAddFifty()
+		public void ARoundPastAChainOfTwoAddsAHundredPerChainStepAndCombosAddFifty()
 		{
 			Play();
 			this["phase"] = 3;
@@ -314,7 +314,7 @@ namespace Tests
 			this["gamestate"] = 3;
 			Frames(1);
 			// The shown score takes 5 first; what is left is pending.
-			Assert.Equal(5 + 100 * 100 + 2 * 50, (int)this["score"] + (int)this["scored"]);
+			Assert.Equal(105 + 100 * 2 + 2 * 50, (int)this["score"] + (int)this["scored"]);
 			Assert.Equal(1, this["phase"]);
 		}
 
